@@ -3,6 +3,7 @@ namespace OneNoteNativeConnector
     using System;
     using System.Linq;
     using System.Text;
+    using System.Web;
 
     /// <summary>
     /// A custom model class of audio recording.
@@ -44,7 +45,7 @@ namespace OneNoteNativeConnector
         private bool isWritten = false;
 
         /// <summary>
-        /// {0} takes the file path and {1} the display name, both inserted as given.
+        /// {0} takes the file path and {1} the display name, both HTML-attribute encoded.
         /// </summary>
         private string header = "<one:InsertedFile pathSource=\"{0}\" preferredName=\"{1}\">";
         private string footer = "</one:InsertedFile>";
@@ -67,7 +68,7 @@ namespace OneNoteNativeConnector
         public string ToXmlString()
         {
             StringBuilder builder = new StringBuilder();
-            builder.Append(String.Format(this.header, this.filePath, this.name));
+            builder.Append(String.Format(this.header, HttpUtility.HtmlAttributeEncode(this.filePath), HttpUtility.HtmlAttributeEncode(this.name)));
             builder.Append(this.footer);
             // Page skips recordings whose flag is set, so each is inserted once. A second call
             // here still returns the XML.

@@ -26,10 +26,9 @@ namespace OneNoteNativeConnector
             // below is called by name through InvokeMember.
             try
             {
-                // GetTypeFromProgID returns null when the ProgID is not registered. CreateInstance
-                // then throws ArgumentNullException rather than a COMException.
-                Type type = Type.GetTypeFromProgID("OneNote.Application");
-                oneNote = Activator.CreateInstance(type);
+                // CreateObject activates the COM class registered for the ProgID. Under Mono, which
+                // has no COM, it creates the class whose ProgId fits from the assemblies beside the exe.
+                oneNote = Microsoft.VisualBasic.Interaction.CreateObject("OneNote.Application");
             }
             catch (Exception e)
             {
@@ -44,8 +43,9 @@ namespace OneNoteNativeConnector
         {
             // Runs on the finalizer thread when the object is collected. There is no Dispose, so
             // the COM reference is held until then. The null check covers a constructor that threw
-            // before assigning, because a partly built object is still finalized.
-            if (oneNote != null)
+            // before assigning, because a partly built object is still finalized. Only a COM
+            // object is released: ReleaseComObject throws on a managed one.
+            if (oneNote != null && Marshal.IsComObject(oneNote))
             {
                 Marshal.ReleaseComObject(oneNote);
             }

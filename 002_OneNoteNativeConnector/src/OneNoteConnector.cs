@@ -293,9 +293,8 @@ namespace OneNoteNativeConnector
                 doc.LoadXml(xml);
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
                 nsmgr.AddNamespace("one", ONENOTE_NAMESPACE);
-                // The name is matched with exact, case-sensitive string equality. A name that
-                // contains a single quote breaks this query.
-                XmlNode node = doc.SelectSingleNode(String.Format("//one:Section[@name='{0}']", notebookName), nsmgr);
+                // The name is matched with exact, case-sensitive string equality.
+                XmlNode node = doc.SelectSingleNode(String.Format("//one:Section[@name=\"{0}\"]", notebookName), nsmgr);
                 if (node != null)
                 {
                     ret = node.Attributes["ID"].Value;
