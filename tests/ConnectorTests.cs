@@ -17,7 +17,7 @@ namespace Tests
         /// <summary>Registers the OneNote stand-in, as its README step does, and starts the connector.</summary>
         private static HelperProcess StartRegistered(TestHome home)
         {
-            Assert.Equal(0, HelperProcess.Run("OneNote.exe", home));
+            HelperProcess.Run("OneNote.exe", home);
             return new HelperProcess(Exe, home);
         }
 
@@ -132,6 +132,25 @@ namespace Tests
                 XElement page = Pages(home, "talk").Single();
                 Assert.Equal("Audio Files", (string)page.Attribute("name"));
                 Assert.Equal(new[] { first, second }, page.Descendants(one + "InsertedFile").Select(f => (string)f.Attribute("pathSource")));
+            }
+        }
+
+        [Fact]
+        public void GetDocumentRepliesWithTheCurrentIml()
+        {
+            using (TestHome home = new TestHome())
+            using (HelperProcess connector = StartRegistered(home))
+            {
+                string notebookId = HelperProcess.Run("Tests.exe", home, "Pen", Write(home, "doc 1.iml", "first"), Write(home, "doc 2.iml", "second"));
+
+                connector.Send("<connectorcomm><request><getdocument><identifier>" + notebookId + "</identifier></getdocument></request></connectorcomm>");
+                string reply = connector.Read();
+                Assert.StartsWith("<connectorcomm><response result=\"success\"><file>", reply);
+                Assert.Equal("second", File.ReadAllText(XElement.Parse(reply).Element("response").Element("file").Value));
+                connector.Send("<connectorcomm><request><getdocument><identifier>{00000000-0000-0000-0000-000000000000}</identifier></getdocument></request></connectorcomm>");
+                Assert.Equal(Failure, connector.Read());
+                connector.Send("<connectorcomm><request><updatedocument><file>a.iml</file><identifier>X</identifier></updatedocument></request></connectorcomm>");
+                Assert.Equal("<connectorcomm><response result=\"success\"><identifier>X</identifier></response></connectorcomm>", connector.Read());
             }
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Tests
@@ -37,22 +38,24 @@ namespace Tests
             }) { IsBackground = true }.Start();
         }
 
-        /// <summary>Runs an exe to its end and returns its exit code.</summary>
-        public static int Run(string exe, TestHome home)
+        /// <summary>Runs an exe to its end, checks that it succeeded and returns its output.</summary>
+        public static string Run(string exe, TestHome home, params string[] args)
         {
-            using (Process p = Start(exe, home, false))
+            using (Process p = Start(exe, home, false, args))
             {
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
-                return p.ExitCode;
+                Xunit.Assert.Equal(0, p.ExitCode);
+                return output;
             }
         }
 
-        private static Process Start(string exe, TestHome home, bool redirect)
+        private static Process Start(string exe, TestHome home, bool redirectInput, params string[] args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(BinDir, exe) + "\"");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(BinDir, exe) }.Concat(args).Select(a => "\"" + a + "\"")));
             psi.UseShellExecute = false;
-            psi.RedirectStandardInput = redirect;
-            psi.RedirectStandardOutput = redirect;
+            psi.RedirectStandardInput = redirectInput;
+            psi.RedirectStandardOutput = true;
             psi.EnvironmentVariables["HOME"] = home.Home;
             psi.EnvironmentVariables["MONO_REGISTRY_PATH"] = home.Registry;
             return Process.Start(psi);

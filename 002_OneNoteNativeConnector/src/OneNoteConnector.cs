@@ -315,9 +315,7 @@ namespace OneNoteNativeConnector
                 doc.LoadXml(xml);                
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
                 nsmgr.AddNamespace("one", ONENOTE_NAMESPACE);
-                // notebookId is inserted into the query without quotes, so it must be given as an
-                // XPath expression.
-                XmlNode node = doc.SelectSingleNode(String.Format("//one:Notebook[@ID={0}]/one:Section[@name='Quabenor Data']/one:Page", notebookId), nsmgr);
+                XmlNode node = doc.SelectSingleNode(String.Format("//one:Notebook[@ID=\"{0}\"]/one:Section[@name='Quabenor Data']/one:Page", notebookId), nsmgr);
                 if (node != null)
                 {
                     string id = node.Attributes["ID"].Value;

@@ -160,7 +160,12 @@ namespace OneNoteNativeConnector
                     case "getdocument":
                         try
                         {
-                            string documentId = node["request"]["getdocument"]["identifier"].InnerText;                            
+                            string documentId = node["request"]["getdocument"]["identifier"].InnerText;
+                            string imlFile = OneNoteConnector.GetDocumentIml(documentId);
+                            if (imlFile != null)
+                                SendCommand("<connectorcomm><response result=\"success\"><file>" + imlFile + "</file></response></connectorcomm>");
+                            else
+                                SendCommand("<connectorcomm><response result=\"failure\"></response></connectorcomm>");
                         }
                         catch (Exception e)
                         {
