@@ -80,9 +80,10 @@ namespace Tests
             process.StandardInput.Close();
         }
 
-        public bool WaitForExit(int milliseconds = 30000)
+        /// <summary>Whether the process ended, with exit code 0, within the time.</summary>
+        public bool ExitsCleanly(int milliseconds = 30000)
         {
-            return process.WaitForExit(milliseconds);
+            return process.WaitForExit(milliseconds) && process.ExitCode == 0;
         }
 
         public void Dispose()

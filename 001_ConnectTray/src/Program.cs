@@ -131,7 +131,7 @@ namespace ConnectTray {
 					}
 				}
 			}
-			Application.Exit();
+			_trayForm.Invoke(new MethodInvoker(Application.Exit));
 		}
 
 		public static void SendConnectOpenCommand() {

@@ -24,6 +24,7 @@ namespace ConnectTray {
 
 			_icon = CreateNotificationIcon();
 			_icon.Visible = true;
+			this.ShowInTaskbar = false;
 			
 			this.Load += new EventHandler(systemTrayIcon_Load);
 		}
@@ -36,7 +37,6 @@ namespace ConnectTray {
 
 		private void systemTrayIcon_Load(object sender, EventArgs e) {
 			this.Visible = false;
-			this.ShowInTaskbar = false;
 		}
 
 		public void Notify(string aTitle, string aMessage, ToolTipIcon aType) {
@@ -69,6 +69,7 @@ namespace ConnectTray {
 		}
 
 		public void SetStartup(bool aStartup) {
+			_icon.ContextMenu.MenuItems[1].Checked = aStartup;
 		}
 
 		private void timer_Tick(object sender, EventArgs e) {
@@ -92,6 +93,11 @@ namespace ConnectTray {
 			mi.Index = 0;
 			mi.Text = "Open Quabenor Connect";
 			mi.Click += new EventHandler(openMenuItem_Click);
+			cm.MenuItems.Add(mi);
+			mi = new MenuItem();
+			mi.Index = 1;
+			mi.Text = "Start at login";
+			mi.Click += new EventHandler(startupMenuItem_Click);
 			cm.MenuItems.Add(mi);
 			mi = new MenuItem();
 			mi.Index = 0;
