@@ -106,10 +106,8 @@ namespace Microsoft.Office.Interop.OneNote
             {
                 throw new COMException(e.Message, MALFORMED_XML_ERROR);
             }
-            string pageId = (string)changes.Attribute("ID");
-            string path = (string)Find(Hierarchy(), pageId, PAGE_DOES_NOT_EXIST_ERROR).Parent.Attribute("path");
-            XDocument section = XDocument.Load(path);
-            XElement page = section.Root.Elements(one + "Page").First(p => (string)p.Attribute("ID") == pageId);
+            string path;
+            XElement page = LoadPage((string)changes.Attribute("ID"), out path);
 
             foreach (XElement file in changes.Descendants(one + "InsertedFile"))
             {
@@ -126,14 +124,22 @@ namespace Microsoft.Office.Interop.OneNote
                 page.SetAttributeValue("name", title.Value);
             }
             page.Add(changes.Elements());
-            section.Save(path);
+            page.Document.Save(path);
         }
 
         public void GetPageContent(string bstrPageID, out string pbstrPageXmlOut, object pageInfoToExport)
         {
-            string path = (string)Find(Hierarchy(), bstrPageID, PAGE_DOES_NOT_EXIST_ERROR).Parent.Attribute("path");
-            XElement page = XDocument.Load(path).Root.Elements(one + "Page").First(p => (string)p.Attribute("ID") == bstrPageID);
-            pbstrPageXmlOut = page.ToString();
+            string path;
+            pbstrPageXmlOut = LoadPage(bstrPageID, out path).ToString();
+        }
+
+        /// <summary>
+        /// Loads the section file that holds the page and returns the page's element in it.
+        /// </summary>
+        private static XElement LoadPage(string pageId, out string sectionPath)
+        {
+            sectionPath = (string)Find(Hierarchy(), pageId, PAGE_DOES_NOT_EXIST_ERROR).Parent.Attribute("path");
+            return XDocument.Load(sectionPath).Root.Elements(one + "Page").First(p => (string)p.Attribute("ID") == pageId);
         }
 
         /// <summary>
