@@ -72,6 +72,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheShownFormIsHiddenOnceItsPostedMessagesHaveRun()
+        {
+            using (SystemTrayIcon tray = new SystemTrayIcon())
+            {
+                tray.Show();
+                Application.DoEvents();
+                Assert.False(tray.Visible);
+            }
+        }
+
+        [Fact]
         public void SetStartupChecksTheStartAtLoginItemAndItsClickTogglesIt()
         {
             using (SystemTrayIcon tray = new SystemTrayIcon())

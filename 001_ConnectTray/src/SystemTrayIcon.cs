@@ -36,7 +36,7 @@ namespace ConnectTray {
 		}
 
 		private void systemTrayIcon_Load(object sender, EventArgs e) {
-			this.Visible = false;
+			this.BeginInvoke(new MethodInvoker(this.Hide));
 		}
 
 		public void Notify(string aTitle, string aMessage, ToolTipIcon aType) {
