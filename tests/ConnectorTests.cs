@@ -92,7 +92,7 @@ namespace Tests
                     Assert.Equal("extra file", File.ReadAllText((string)link.Attribute("pathCache")));
                 }
                 string ink = pages[0].Element(one + "InkDrawing").Element(one + "Data").Value;
-                Assert.Contains("37,75 112,150", Encoding.UTF8.GetString(Convert.FromBase64String(Encoding.ASCII.GetString(Convert.FromBase64String(ink)))));
+                Assert.Contains("37,75 112,150", Encoding.UTF8.GetString(Convert.FromBase64String(ink)));
                 Assert.Equal(2, Pages(home, "Bob's notes (1)").Length);
             }
         }
@@ -141,7 +141,7 @@ namespace Tests
             using (TestHome home = new TestHome())
             using (HelperProcess connector = StartRegistered(home))
             {
-                string notebookId = HelperProcess.Run("Tests.exe", home, "Pen", Write(home, "doc 1.iml", "first"), Write(home, "doc 2.iml", "second"));
+                string notebookId = HelperProcess.Run("Tests.exe", home, "Pen", Write(home, "doc 1.iml", "first"), Write(home, "Bob's doc 2.iml", "second"));
 
                 connector.Send("<connectorcomm><request><getdocument><identifier>" + notebookId + "</identifier></getdocument></request></connectorcomm>");
                 string reply = connector.Read();

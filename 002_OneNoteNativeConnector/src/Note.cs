@@ -145,7 +145,7 @@ namespace OneNoteNativeConnector
                 builder.Append("</one:MediaIndex>");
             }
 
-            byte[] bits = this.ink.Save(PersistenceFormat.Base64InkSerializedFormat);
+            byte[] bits = this.ink.Save(PersistenceFormat.InkSerializedFormat);
             String base64Data = System.Convert.ToBase64String(bits);
 
             builder.Append(String.Format("<one:Data>{0}</one:Data>", base64Data));

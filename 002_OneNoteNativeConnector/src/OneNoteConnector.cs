@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Web;
 using System.Xml;
 using Microsoft.Office.Interop.OneNote;
 using System.Collections.Generic;
@@ -61,8 +62,8 @@ namespace OneNoteNativeConnector
             XmlTextReader reader = new XmlTextReader(File.Open(imlFilePath, FileMode.Open));
             reader.XmlResolver = null;
             XmlDocument doc = new XmlDocument();
-            doc.Load(reader);
-            reader.Close();
+            try { doc.Load(reader); }
+            finally { reader.Close(); }
 
             XmlNode docNode = doc["iml"]["document"];
             // pageoffset is added to each page number so that page titles follow the pen's own
@@ -233,7 +234,7 @@ namespace OneNoteNativeConnector
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
                 nsmgr.AddNamespace("one", ONENOTE_NAMESPACE);
                 // Throws a NullReferenceException if no page has the exact name documentName.
-                string pageId = doc.SelectSingleNode(String.Format("//one:Page[@name='{0}']/@ID", documentName), nsmgr).Value;
+                string pageId = doc.SelectSingleNode(String.Format("//one:Page[@name={0}]/@ID", XPathLiteral(documentName)), nsmgr).Value;
 
                 Page pg = new Page(xOffset, yOffset, documentName, pageId, ONENOTE_NAMESPACE);
 
@@ -250,8 +251,8 @@ namespace OneNoteNativeConnector
                 int count = (Convert.ToInt32(sCount) + 1);
                 syncCount = count;
 
-                string metaTags = String.Format(@"<one:Meta name=""CurrentIml"" content=""{0}"" /><one:Meta name=""SyncCount"" content=""{1}"" />", documentName + " " + count.ToString() + ".iml", count);
-                string fileTags = String.Format(@"<one:InsertedFile pathSource=""{0}"" preferredName=""{1}""><one:Position x=""468"" y=""{2}""/></one:InsertedFile>", imlPath, documentName + " " + count.ToString() + ".iml", y);
+                string metaTags = String.Format(@"<one:Meta name=""CurrentIml"" content=""{0}"" /><one:Meta name=""SyncCount"" content=""{1}"" />", HttpUtility.HtmlAttributeEncode(documentName + " " + count.ToString() + ".iml"), count);
+                string fileTags = String.Format(@"<one:InsertedFile pathSource=""{0}"" preferredName=""{1}""><one:Position x=""468"" y=""{2}""/></one:InsertedFile>", HttpUtility.HtmlAttributeEncode(imlPath), HttpUtility.HtmlAttributeEncode(documentName + " " + count.ToString() + ".iml"), y);
                 string tags = String.Format("{0}{1}", metaTags, fileTags);
 
                 string pgCont = pg.ToXmlString(tags);
@@ -327,7 +328,7 @@ namespace OneNoteNativeConnector
                     if (curImlName != null)
                     {
                         string name = curImlName.Attributes["content"].Value;
-                        XmlNode curIml = pageDoc.SelectSingleNode(String.Format("//one:InsertedFile[@preferredName='{0}']", name), nsmgr);
+                        XmlNode curIml = pageDoc.SelectSingleNode(String.Format("//one:InsertedFile[@preferredName={0}]", XPathLiteral(name)), nsmgr);
                         if (curIml != null)
                         {
                             ret = curIml.Attributes["pathCache"].Value;
@@ -337,6 +338,19 @@ namespace OneNoteNativeConnector
             }
             catch (System.Runtime.InteropServices.COMException e) { throw Errors.GetError(e); }
             return ret;
+        }
+
+        /// <summary>
+        /// Quotes a value as an XPath string literal. XPath has no escape, so a value that holds
+        /// both quote characters is joined from pieces with concat().
+        /// </summary>
+        private static string XPathLiteral(string value)
+        {
+            if (!value.Contains("'"))
+                return "'" + value + "'";
+            if (!value.Contains("\""))
+                return "\"" + value + "\"";
+            return "concat('" + value.Replace("'", "', \"'\", '") + "')";
         }
     }
 }

@@ -130,7 +130,7 @@ namespace OneNoteNativeConnector
             // not yet written, under the same page ID.
             if (!this.isWritten)
             {
-                builder.Append(string.Format("<one:Title><one:OE><one:T><![CDATA[{0}]]></one:T></one:OE></one:Title>", this.title));
+                builder.Append(string.Format("<one:Title><one:OE><one:T><![CDATA[{0}]]></one:T></one:OE></one:Title>", this.title.Replace("]]>", "]]]]><![CDATA[>")));
                 if (background != null && !background.IsWritten)
                 {
                     builder.Append(background.ToXmlString());

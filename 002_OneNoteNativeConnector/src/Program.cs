@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Security;
 using System.Text;
 using System.Xml;
 using System.Diagnostics;
@@ -139,7 +140,7 @@ namespace OneNoteNativeConnector
                             while (e.InnerException != null) e = e.InnerException;
                             // The innermost exception is reported, because COM and reflection
                             // errors wrap the useful message.
-                            SendCommand("<connectorcomm><response result=\"failure\"><error><message>" + e.Message + "</message><stacktrace>" + e.StackTrace + "</stacktrace></error></response></connectorcomm>");
+                            SendCommand("<connectorcomm><response result=\"failure\"><error><message>" + SecurityElement.Escape(e.Message) + "</message><stacktrace>" + SecurityElement.Escape(e.StackTrace) + "</stacktrace></error></response></connectorcomm>");
                         }
                         break;
                     case "updatedocument":
@@ -149,12 +150,12 @@ namespace OneNoteNativeConnector
                             string identifier = node["request"]["updatedocument"]["identifier"].InnerText;
                             // The identifier is echoed back unchanged and no document work is done
                             // for this request.
-                            SendCommand("<connectorcomm><response result=\"success\"><identifier>" + identifier + "</identifier></response></connectorcomm>");                            
+                            SendCommand("<connectorcomm><response result=\"success\"><identifier>" + SecurityElement.Escape(identifier) + "</identifier></response></connectorcomm>");                            
                         }
                         catch (Exception e)
                         {
                             while (e.InnerException != null) e = e.InnerException;
-                            SendCommand("<connectorcomm><response result=\"failure\"><error><message>" + e.Message + "</message><stacktrace>" + e.StackTrace + "</stacktrace></error></response></connectorcomm>");
+                            SendCommand("<connectorcomm><response result=\"failure\"><error><message>" + SecurityElement.Escape(e.Message) + "</message><stacktrace>" + SecurityElement.Escape(e.StackTrace) + "</stacktrace></error></response></connectorcomm>");
                         }
                         break;
                     case "getdocument":
@@ -163,14 +164,14 @@ namespace OneNoteNativeConnector
                             string documentId = node["request"]["getdocument"]["identifier"].InnerText;
                             string imlFile = OneNoteConnector.GetDocumentIml(documentId);
                             if (imlFile != null)
-                                SendCommand("<connectorcomm><response result=\"success\"><file>" + imlFile + "</file></response></connectorcomm>");
+                                SendCommand("<connectorcomm><response result=\"success\"><file>" + SecurityElement.Escape(imlFile) + "</file></response></connectorcomm>");
                             else
                                 SendCommand("<connectorcomm><response result=\"failure\"></response></connectorcomm>");
                         }
                         catch (Exception e)
                         {
                             while (e.InnerException != null) e = e.InnerException;
-                            SendCommand("<connectorcomm><response result=\"failure\"><error><message>" + e.Message + "</message><stacktrace>" + e.StackTrace + "</stacktrace></error></response></connectorcomm>");
+                            SendCommand("<connectorcomm><response result=\"failure\"><error><message>" + SecurityElement.Escape(e.Message) + "</message><stacktrace>" + SecurityElement.Escape(e.StackTrace) + "</stacktrace></error></response></connectorcomm>");
                         }
                         break;
                     default:
