@@ -21,6 +21,7 @@ namespace ConnectTray {
 			_timer = new Timer();
 			_timer.Elapsed += new ElapsedEventHandler(timer_Tick);
 			_timer.Interval = 1000;
+			_timer.SynchronizingObject = this;
 
 			_icon = CreateNotificationIcon();
 			_icon.Visible = true;
@@ -31,8 +32,10 @@ namespace ConnectTray {
 		
 		protected override void Dispose(bool disposing) {
 			if (disposing) {
+				_timer.Dispose();
 				_icon.Dispose();
 			}
+			base.Dispose(disposing);
 		}
 
 		private void systemTrayIcon_Load(object sender, EventArgs e) {
@@ -73,6 +76,9 @@ namespace ConnectTray {
 		}
 
 		private void timer_Tick(object sender, EventArgs e) {
+			if (!_timer.Enabled) {
+				return;
+			}
 			if (_onStep1) {
 				_icon.Icon = Resources.connect_tray_syncing_2;
 			} else {
