@@ -52,13 +52,13 @@ namespace OneNoteNativeConnector
             if (!File.Exists(imlFilePath))
                 return false;
 
-            string imlDir = new FileInfo(imlFilePath).Name;
+            string imlName = new FileInfo(imlFilePath).Name;
             // pageDir is the folder part of the path, including the trailing separator. It is
             // found by the first occurrence of the file name, so it goes wrong if that name also
             // appears earlier in the path.
-            string pageDir = imlFilePath.Substring(0, imlFilePath.IndexOf(imlDir));
+            string pageDir = imlFilePath.Substring(0, imlFilePath.IndexOf(imlName));
             // For C:\data\Notes.iml this leaves the section name Notes.
-            imlDir = imlDir.Substring(0, imlDir.Length - ".iml".Length);
+            imlName = imlName.Substring(0, imlName.Length - ".iml".Length);
             XmlTextReader reader = new XmlTextReader(File.Open(imlFilePath, FileMode.Open));
             reader.XmlResolver = null;
             XmlDocument doc = new XmlDocument();
@@ -71,7 +71,6 @@ namespace OneNoteNativeConnector
             int offset = Convert.ToInt32(docNode.Attributes["pageoffset"].Value);
 
             OneNote oneNote = new OneNote();
-            string notebookId = string.Empty;
             string sectionId = string.Empty;
             Notebook notebook = null;
 
@@ -79,15 +78,15 @@ namespace OneNoteNativeConnector
             notebook = FindNotebook(notebookName, oneNote);
             if (notebook == null)
                 notebook = CreateNotebook(notebookName, oneNote);
-            sectionId = FindSectionId(notebook.Id, imlDir, oneNote);
+            sectionId = FindSectionId(notebook.Id, imlName, oneNote);
             int sectionCopyNumber = 0;
-            sectionNameWithCopyNumber = imlDir;
+            sectionNameWithCopyNumber = imlName;
             // Picks the first free name from Name, Name (1), Name (2) and so on, so earlier
             // imports are never overwritten.
             while (!String.IsNullOrEmpty(sectionId)) // while a section with the same name exists
             {
                 sectionCopyNumber++;
-                sectionNameWithCopyNumber = imlDir + " (" + sectionCopyNumber + ")";
+                sectionNameWithCopyNumber = imlName + " (" + sectionCopyNumber + ")";
                 sectionId = FindSectionId(notebook.Id, sectionNameWithCopyNumber, oneNote);
             }
             string path = System.IO.Path.Combine(notebook.Path, sectionNameWithCopyNumber+".one");
@@ -283,7 +282,7 @@ namespace OneNoteNativeConnector
             return ret;
         }
 
-        private static string FindSectionId(string notebookId, string notebookName, OneNote oneNote)
+        private static string FindSectionId(string notebookId, string sectionName, OneNote oneNote)
         {
             string ret = null;
             try
@@ -295,7 +294,7 @@ namespace OneNoteNativeConnector
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
                 nsmgr.AddNamespace("one", ONENOTE_NAMESPACE);
                 // The name is matched with exact, case-sensitive string equality.
-                XmlNode node = doc.SelectSingleNode(String.Format("//one:Section[@name=\"{0}\"]", notebookName), nsmgr);
+                XmlNode node = doc.SelectSingleNode(String.Format("//one:Section[@name=\"{0}\"]", sectionName), nsmgr);
                 if (node != null)
                 {
                     ret = node.Attributes["ID"].Value;
