@@ -19,7 +19,6 @@ namespace OneNoteNativeConnector
 
         public NonSession(XmlNodeList aSessions, XmlNodeList aSessionAnnots, XmlNode aStrokes)
         {
-            XmlNodeList sessions = aSessions;
             XmlNodeList strokes = aStrokes.ChildNodes;
             // The session lists are parsed again for every stroke, so the cost grows with strokes
             // times sessions.
@@ -27,10 +26,10 @@ namespace OneNoteNativeConnector
             {
                 Int64 timestamp = Int64.Parse(strokes[i].Attributes["timestamp"].Value);
                 bool found = false;
-                for (int j = 0; j < sessions.Count; j++)
+                for (int j = 0; j < aSessions.Count; j++)
                 {
-                    Int64 sessionstart = Int64.Parse(sessions[j].Attributes["sessionstart"].Value);
-                    Int64 sessionend = Int64.Parse(sessions[j].Attributes["sessionend"].Value);
+                    Int64 sessionstart = Int64.Parse(aSessions[j].Attributes["sessionstart"].Value);
+                    Int64 sessionend = Int64.Parse(aSessions[j].Attributes["sessionend"].Value);
                     if (timestamp >= sessionstart && timestamp <= sessionend)
                     {
                         found = true;

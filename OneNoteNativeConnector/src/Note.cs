@@ -71,29 +71,29 @@ namespace OneNoteNativeConnector
 
             // Both minima start at int.MaxValue so the first point always lowers them. X and Y are
             // tracked separately and may come from different points.
-            int fX = int.MaxValue;
-            int fY = int.MaxValue;
+            int minX = int.MaxValue;
+            int minY = int.MaxValue;
             for (int i = 0; i < strokes.Count; i++)
             {
                 for (int j = 0; j < strokes[i].Length; j++)
                 {
-                    if (strokes[i][j].X < fX)
+                    if (strokes[i][j].X < minX)
                     {
-                        fX = strokes[i][j].X;
+                        minX = strokes[i][j].X;
                     }
-                    if (strokes[i][j].Y < fY)
+                    if (strokes[i][j].Y < minY)
                     {
-                        fY = strokes[i][j].Y;
+                        minY = strokes[i][j].Y;
                     }
                 }
                 this.ink.CreateStroke(strokes[i]);
             }
 
             // Convert from hiMetric to GDI+ points.
-            this.X += (int)((fX * 72.0f) / 2540.0f);
+            this.X += (int)((minX * 72.0f) / 2540.0f);
             // 2540 HIMETRIC units make one inch, which is 72 points. A minimum of 5080 adds 144,
             // and the cast truncates toward zero.
-            this.Y += (int)((fY * 72.0f) / 2540.0f);
+            this.Y += (int)((minY * 72.0f) / 2540.0f);
 
             // Adjust according to session or non-session page.
             Color pageColor = Color.Black;

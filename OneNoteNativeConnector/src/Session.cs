@@ -79,11 +79,11 @@ namespace OneNoteNativeConnector
                     continue;
 
                 Int64 timestamp = Int64.Parse(resourceNodes[i].Attributes["timestamp"].Value);
-                Int64 stimestamp = timestamp + Int64.Parse(resourceNodes[i].Attributes["duration"].Value);
+                Int64 endTimestamp = timestamp + Int64.Parse(resourceNodes[i].Attributes["duration"].Value);
                 // An audio resource is kept if either its start or its end falls inside the
                 // session. A clip that starts before the session and ends after it is skipped.
                 if ((timestamp < _sessionStart || timestamp > _sessionEnd) &&
-                    (stimestamp < _sessionStart || stimestamp > _sessionEnd))
+                    (endTimestamp < _sessionStart || endTimestamp > _sessionEnd))
                     continue;
 
                 _audioPaths.Add(resourceNodes[i]["audiodata"].InnerXml.Substring("file:///".Length));
