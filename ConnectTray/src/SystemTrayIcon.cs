@@ -106,7 +106,7 @@ namespace ConnectTray {
 			mi.Click += new EventHandler(startupMenuItem_Click);
 			cm.MenuItems.Add(mi);
 			mi = new MenuItem();
-			mi.Index = 0;
+			mi.Index = 2;
 			mi.Text = "Exit";
 			mi.Click += new EventHandler(exitMenuItem_Click);
 			cm.MenuItems.Add(mi);
